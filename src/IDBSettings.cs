@@ -1,0 +1,8 @@
+namespace JalneNia.DatabaseProvider
+{
+    public interface IDBSettings
+    {
+        string ConnectionString { get; }
+        bool AllowToSendMaintenanceNotificationMessage { get; }
+    }
+}

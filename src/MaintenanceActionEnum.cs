@@ -1,0 +1,7 @@
+namespace JalneNia.MessageClasses.Standard
+{
+    public enum MaintenanceActionEnum
+    {
+        Update
+    }
+}
