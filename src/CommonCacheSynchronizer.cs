@@ -122,7 +122,7 @@ namespace JalneNia.CommonCacheSynchronization
                 // starting from null, the first record sets it and later ones replace it only when
                 // newer. The read of changed data above must use the old value, so this loop has
                 // to stay after it.
-                foreach (var record in changedRecords.Where<MaintenanceObject>(record => LastCheck == null || record.UpdatedOn > LastCheck))
+                foreach (var record in changedRecords.Where(record => LastCheck == null || record.UpdatedOn > LastCheck))
                 {
                     LastCheck = record.UpdatedOn;
                 }
